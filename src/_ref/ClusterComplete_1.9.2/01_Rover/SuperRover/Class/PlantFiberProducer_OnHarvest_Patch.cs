@@ -1,0 +1,41 @@
+using HarmonyLib;
+using System;
+using System.Reflection;
+using UnityEngine;
+namespace SuperRover{
+    [HarmonyPatch(typeof(PlantFiberProducer), "OnHarvest")]
+public class PlantFiberProducer_OnHarvest_Patch
+{
+	public static bool Prefix(PlantFiberProducer __instance, object obj)
+	{
+		Harvestable harvestable = obj as Harvestable;
+		if ((UnityEngine.Object)harvestable == (UnityEngine.Object)null || (UnityEngine.Object)harvestable.completed_by == (UnityEngine.Object)null)
+		{
+			return false;
+		}
+		GameObject gameObject = harvestable.completed_by.gameObject;
+		if ((UnityEngine.Object)gameObject.GetComponent<MinionResume>() != (UnityEngine.Object)null)
+		{
+			return true;
+		}
+		if (ModUtil.IsRover(gameObject) || ((UnityEngine.Object)gameObject).name.Contains("ScoutRover"))
+		{
+			MethodInfo method = typeof(PlantFiberProducer).GetMethod("SpawnPlantFiber", BindingFlags.Instance | BindingFlags.NonPublic);
+			if (method != null)
+			{
+				method.Invoke(__instance, null);
+			}
+		}
+		return false;
+	}
+
+	public static Exception Finalizer(Exception __exception)
+	{
+		if (__exception is NullReferenceException)
+		{
+			return null;
+		}
+		return __exception;
+	}
+}
+}

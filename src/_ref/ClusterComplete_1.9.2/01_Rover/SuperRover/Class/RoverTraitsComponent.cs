@@ -1,0 +1,23 @@
+using Klei.AI;
+using UnityEngine;
+namespace SuperRover{
+    public class RoverTraitsComponent : KMonoBehaviour
+{
+	protected override void OnSpawn()
+	{
+		base.OnSpawn();
+		Attributes attributes = ((Component)this).gameObject.GetAttributes();
+		if (attributes != null && (Object)Db.Get() != (Object)null && Db.Get().Attributes != null)
+		{
+			if (Db.Get().Attributes.Art != null)
+			{
+				attributes.Add(new AttributeModifier(Db.Get().Attributes.Art.Id, 100f, "Machine Precision", false, false, true));
+			}
+			if (Db.Get().Attributes.SpaceNavigation != null)
+			{
+				attributes.Add(new AttributeModifier(Db.Get().Attributes.SpaceNavigation.Id, 100f, "Autopilot Routine", false, false, true));
+			}
+		}
+	}
+}
+}
