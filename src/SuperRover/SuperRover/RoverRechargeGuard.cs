@@ -1,4 +1,5 @@
 using System;
+using Klei.AI;
 using UnityEngine;
 
 namespace SuperRover
