@@ -18,13 +18,15 @@ public static class TestGame
         GameHost.LoadMod(typeof(SuperRoverMod), "SuperRover");
     }
 
-    /// <summary>Starts a new game with the given config.json (null: none) and the debug flag off.</summary>
+    /// <summary>Starts a new session and game with the given config.json (null: none) and the debug flag off.</summary>
     public static void Start(string configJson = null)
     {
         string config = Path.Combine(ModDir, "config.json");
         if (configJson == null) File.Delete(config); else File.WriteAllText(config, configJson);
         File.Delete(Path.Combine(ModDir, "srdebug.flag"));
         Traverse.Create(typeof(RoverDiagnostics)).Field("diagState").SetValue(-1);
+        Config.Reset();
+        Traverse.Create(typeof(ModUtil_Registration)).Field("sessionRegistered").SetValue(false);
         GameHost.activeDlcs.Clear();
         GameHost.activeDlcs.Add(DlcManager.EXPANSION1_ID);
         GameHost.StartGame();

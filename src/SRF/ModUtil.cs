@@ -77,6 +77,7 @@ namespace SuperRover
 
                 Debug.Log("[SuperRover] Mod Loading (B82, 2026-10-13).");
                 AssetLoader.LoadCustomSprite();
+                Db_Initialize_Diagnostic_Patch.OnLoad();
             }
             catch (Exception e)
             {

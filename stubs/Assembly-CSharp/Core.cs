@@ -215,8 +215,15 @@ public static class GameTags
 
 public class KPrefabID : KMonoBehaviour
 {
-    public Tag PrefabTag { get; set; }
+    Tag prefabTag;
     public HashSet<Tag> tags = new HashSet<Tag>();
+
+    public Tag PrefabTag
+    {
+        get { return prefabTag; }
+        set { prefabTag = value; tags.Add(value); }
+    }
+
     public Sprite uiSprite;
     public Action<GameObject> prefabSpawnFn;
 

@@ -213,7 +213,7 @@ namespace SuperRover
                                         try
                                         {
                                             MethodInfo endMethod = layer.GetType().GetMethod("EndTransition", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                                            if (endMethod != null) endMethod.Invoke(layer, null);
+                                            if (endMethod != null) endMethod.Invoke(layer, new object[] { __instance, transition });
                                             layers.RemoveAt(i);
                                         }
                                         catch { }
