@@ -19,7 +19,7 @@ public static class TestGame
     }
 
     /// <summary>Starts a new session and game with the given config.json (null: none) and the debug flag off.</summary>
-    public static void Start(string configJson = null)
+    public static void Start(string configJson = null, bool spacedOut = true)
     {
         string config = Path.Combine(ModDir, "config.json");
         if (configJson == null) File.Delete(config); else File.WriteAllText(config, configJson);
@@ -28,7 +28,7 @@ public static class TestGame
         Config.Reset();
         Traverse.Create(typeof(ModUtil_Registration)).Field("sessionRegistered").SetValue(false);
         GameHost.activeDlcs.Clear();
-        GameHost.activeDlcs.Add(DlcManager.EXPANSION1_ID);
+        if (spacedOut) GameHost.activeDlcs.Add(DlcManager.EXPANSION1_ID);
         GameHost.StartGame();
     }
 
