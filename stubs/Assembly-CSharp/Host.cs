@@ -78,6 +78,15 @@ public static class GameHost
         return go;
     }
 
+    /// <summary>The live objects spawned from the prefab with this tag.</summary>
+    public static List<GameObject> Find(Tag tag)
+    {
+        List<GameObject> found = new List<GameObject>();
+        foreach (KMonoBehaviour k in live)
+            if (k is KPrefabID id && !id.destroyed && id.PrefabTag == tag) found.Add(id.gameObject);
+        return found;
+    }
+
     /// <summary>Kills a creature or robot: the Dead tag and the died event.</summary>
     public static void Kill(GameObject go)
     {
