@@ -1,6 +1,6 @@
 // Stand-in for Oxygen Not Included's navigation (navigators, nav grids, path finder abilities, transition
 // driver and layers, teleporters, door keys) and its worlds and rockets; not the game. No path finding:
-// a target is reachable when it is on the navigator's world.
+// a target is reachable on the navigator's world, on its floor or, with ladders, at any height.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -95,11 +95,14 @@ public class Navigator : KMonoBehaviour
 
     public void BeginTransition(ActiveTransition transition) { transitionDriver.BeginTransition(this, transition); }
 
+    /// <summary>Reachable on the navigator's world: on its own floor, or at any height with ladders.</summary>
     public bool CanReach(IApproachable approachable)
     {
-        int x, y;
+        int x, y, myX, myY;
         Grid.CellToXY(approachable.GetCell(), out x, out y);
-        return NavGrid != null && ClusterUtil.GetMyWorldId(gameObject) == ClusterManager.Instance.WorldIdAt(x);
+        Grid.CellToXY(Grid.PosToCell(gameObject), out myX, out myY);
+        return NavGrid != null && ClusterManager.Instance.WorldIdAt(myX) == ClusterManager.Instance.WorldIdAt(x)
+            && (y == myY || ValidNavTypes.Contains(NavType.Ladder));
     }
 }
 
