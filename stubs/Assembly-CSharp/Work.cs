@@ -115,7 +115,7 @@ public class SeedProducer : KMonoBehaviour
     /// <summary>A farmer with the seed perk gets a seed from each crop.</summary>
     public void CropPicked(object data)
     {
-        Harvestable harvestable = data as Harvestable;
+        Harvestable harvestable = (Harvestable)data;
         if (harvestable.completed_by.GetComponent<MinionResume>().HasPerk("CanGetSeeds")) seedsProduced++;
     }
 }
