@@ -11,6 +11,14 @@ public class RecipeTests
         return ComplexRecipeManager.Get().recipes.Where(r => r.id.StartsWith("CraftingTable_ScoutRoverKit_")).ToList();
     }
 
+    static ComplexFabricator Table()
+    {
+        GameObject table = new GameObject("CraftingTable");
+        ComplexFabricator fabricator = table.AddComponent<ComplexFabricator>();
+        table.SetActive(true);
+        return fabricator;
+    }
+
     [Fact]
     public void OneKitRecipePerRefinedMetalIsRegisteredOncePerSession()
     {
@@ -46,9 +54,7 @@ public class RecipeTests
     public void CraftedKitTakesTheIngredientMetal()
     {
         TestGame.Start();
-        GameObject table = new GameObject("CraftingTable");
-        ComplexFabricator fabricator = table.AddComponent<ComplexFabricator>();
-        table.SetActive(true);
+        ComplexFabricator fabricator = Table();
         foreach (string metal in new[] { "Gold", "Copper" })
         {
             ComplexRecipe recipe = ComplexRecipeManager.Get().GetRecipe("CraftingTable_ScoutRoverKit_" + metal);
@@ -65,9 +71,7 @@ public class RecipeTests
     public void UnknownQueueCountsAndTheOpenOrderAssertAreQuiet()
     {
         TestGame.Start();
-        GameObject table = new GameObject("CraftingTable");
-        ComplexFabricator fabricator = table.AddComponent<ComplexFabricator>();
-        table.SetActive(true);
+        ComplexFabricator fabricator = Table();
         ComplexRecipe iron = ComplexRecipeManager.Get().GetRecipe("CraftingTable_ScoutRoverKit_Iron");
         Assert.Equal(0, fabricator.GetRemainingQueueCount(iron));
         int mark = GameHost.log.Count;

@@ -230,7 +230,6 @@ public class KPrefabID : KMonoBehaviour
     public Tag PrefabID() { return PrefabTag; }
     public bool HasTag(Tag tag) { return tags.Contains(tag); }
     public void AddTag(Tag tag, bool serialize = false) { tags.Add(tag); }
-    public void RemoveTag(Tag tag) { tags.Remove(tag); }
 }
 
 public static class KPrefabIDExtensions

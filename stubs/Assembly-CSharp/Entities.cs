@@ -187,7 +187,6 @@ public static class ElementLoader
     }
 
     public static Element GetElement(Tag tag) { return elements.Find(e => e.tag == tag); }
-    public static Element FindElementByHash(SimHashes hash) { return elements.Find(e => e.id == hash); }
 }
 
 public class PrimaryElement : KMonoBehaviour
@@ -195,7 +194,6 @@ public class PrimaryElement : KMonoBehaviour
     public SimHashes ElementID { get; set; } = SimHashes.Creature;
     public float Temperature { get; set; } = 293.15f;
     public float Mass { get; set; } = 1f;
-    public Element Element { get { return ElementLoader.FindElementByHash(ElementID); } }
 }
 
 public class Pickupable : KMonoBehaviour

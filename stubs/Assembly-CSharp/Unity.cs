@@ -48,10 +48,7 @@ namespace UnityEngine
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
+    public class Behaviour : Component { }
 
     public class Coroutine
     {
@@ -83,8 +80,6 @@ namespace UnityEngine
             new Dictionary<int, List<KeyValuePair<object, Action<object>>>>();
         internal bool initialized;
         public bool activeSelf { get; private set; }
-
-        public GameObject() : this("GameObject") { }
 
         public GameObject(string name)
         {
@@ -154,7 +149,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
     }
 
@@ -191,11 +185,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : null };
+            return new Sprite { texture = texture, name = texture != null ? texture.name : null };
         }
     }
 
