@@ -70,6 +70,8 @@ public class KMonoBehaviour : MonoBehaviour
 
     public void Unsubscribe(int hash, System.Action<object> handler) { RemoveHandler(hash, handler); }
 
+    public void Trigger(int hash, object data = null) { gameObject.Trigger(hash, data); }
+
     void AddHandler(int hash, KeyValuePair<object, System.Action<object>> entry)
     {
         if (!gameObject.handlers.TryGetValue(hash, out var list))
@@ -82,8 +84,6 @@ public class KMonoBehaviour : MonoBehaviour
         if (gameObject.handlers.TryGetValue(hash, out var list))
             list.RemoveAll(e => Equals(e.Key, key));
     }
-
-    public void Trigger(int hash, object data = null) { gameObject.Trigger(hash, data); }
 }
 
 public static class GameObjectExtensions
@@ -272,12 +272,6 @@ public class KSelectable : KMonoBehaviour
 {
     StatusItemGroup statusItemGroup = new StatusItemGroup();
 
-    public void SetStatusItem(StatusItemCategory category, StatusItem item)
-    {
-        statusItemGroup.items.RemoveAll(e => e.category == category);
-        statusItemGroup.items.Add(new StatusItemGroup.Entry { item = item, category = category });
-    }
-
     public StatusItemGroup.Entry GetStatusItem(StatusItemCategory category)
     {
         foreach (StatusItemGroup.Entry e in statusItemGroup)
@@ -356,7 +350,6 @@ public static class GameUtil
                         f.SetValue(clone, Activator.CreateInstance(v.GetType(), v));
                 }
         }
-        go.transform.position = original.transform.position;
         return go;
     }
 

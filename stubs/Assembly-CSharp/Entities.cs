@@ -119,7 +119,6 @@ public static class EntityTemplates
         pe.Mass = mass;
         KBatchedAnimController kbac = go.AddComponent<KBatchedAnimController>();
         if (anim != null) kbac.AnimFiles = new[] { anim };
-        kbac.initialAnim = initialAnim;
         if (isPickupable) go.AddComponent<Pickupable>();
         return go;
     }
@@ -149,11 +148,10 @@ public class Element
     public Tag materialCategory;
     public float highTemp;
     public State state;
-    public List<Tag> oreTags = new List<Tag>();
     public enum State { Gas, Liquid, Solid }
 
     public bool IsSolid { get { return state == State.Solid; } }
-    public bool HasTag(Tag tag) { return oreTags.Contains(tag) || materialCategory == tag; }
+    public bool HasTag(Tag tag) { return materialCategory == tag; }
 }
 
 public static class ElementLoader
@@ -264,7 +262,6 @@ public class KBatchGroupData
 public class KAnimControllerBase : KMonoBehaviour, IRenderEveryTick
 {
     public event System.Action<HashedString> onAnimComplete;
-    public string initialAnim;
     public HashedString currentAnim;
     public KAnim.PlayMode mode;
     public float elapsed;
