@@ -30,7 +30,8 @@ public class JobsScreenTests
             GameObject rover = GameUtil.KInstantiate(Assets.GetPrefab("ScoutRover"), new Vector3(4f, 5f, 0f), Grid.SceneLayer.Creatures);
             rover.GetComponent<UserNameable>().savedName = saved;
             rover.SetActive(true);
-            Assert.Equal(saved == "Buddy", rover.GetProperName() == "Buddy");
+            string name = rover.GetProperName();
+            Assert.True(saved == "Buddy" ? name == "Buddy" : RoverRowLink.NAMES.Contains(name), name);
         }
     }
 

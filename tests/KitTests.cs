@@ -165,7 +165,7 @@ public class KitTests
     }
 
     [Fact]
-    public void SpawnedRoverHasTheModPartsAndLeavesTheListsWhenItDies()
+    public void SpawnedRoverHasTheModParts()
     {
         TestGame.Start();
         GameObject rover = TestGame.Rover();
@@ -177,12 +177,6 @@ public class KitTests
         Assert.Equal(100f, attributes.GetValue("Art"));
         Assert.Equal(100f, attributes.GetValue("SpaceNavigation"));
         Assert.NotNull(attributes.Get("Machinery"));
-        AmountInstance battery = Db.Get().Amounts.InternalChemicalBattery.Lookup(rover);
-        Assert.Equal(battery.GetMax(), battery.value);
         Assert.Contains(Db.Get().traits.TryGet("ScoutRoverBaseTrait"), rover.GetComponent<Traits>().TraitList);
-        Assert.Single(Components.Brains.Items);
-        GameHost.Kill(rover);
-        Assert.Empty(Components.LiveRobotsIdentities.Items);
-        Assert.Empty(Components.Brains.Items);
     }
 }

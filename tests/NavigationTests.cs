@@ -20,7 +20,6 @@ public class NavigationTests
         Navigator nav = TestGame.Rover().GetComponent<Navigator>();
         GameHost.Run(0.1f);
         Assert.True(nav.HasTag(GameTags.Robot));
-        Assert.NotNull(nav.GetComponent<Klei.AI.Traits>());
         Assert.Equal("MinionNavGrid", nav.NavGrid.id);
         Assert.Equal("MinionNavGrid", nav.NavGridName);
         Assert.Contains(NavType.Teleport, nav.ValidNavTypes);

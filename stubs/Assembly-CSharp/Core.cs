@@ -337,6 +337,7 @@ public static class GameUtil
         foreach (Component c in original.components)
         {
             Component clone = (Component)map[c];
+            object fresh = Activator.CreateInstance(clone.GetType(), true); // as Unity does, each clone makes its own per-object state
             go.AttachComponent(clone);
             for (Type t = clone.GetType(); t != typeof(UnityEngine.Object); t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
@@ -348,6 +349,7 @@ public static class GameUtil
                     else if (v is Array a) f.SetValue(clone, a.Clone());
                     else if (v.GetType().IsGenericType && Array.IndexOf(Collections, v.GetType().GetGenericTypeDefinition()) >= 0)
                         f.SetValue(clone, Activator.CreateInstance(v.GetType(), v));
+                    else if (!f.FieldType.IsValueType && f.GetValue(fresh) is object own && !(own is UnityEngine.Object)) f.SetValue(clone, own);
                 }
         }
         return go;

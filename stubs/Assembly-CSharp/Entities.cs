@@ -369,22 +369,22 @@ public class ComplexRecipeManager
 
 public class ComplexFabricator : KMonoBehaviour
 {
-    Dictionary<string, int> recipeQueueCount = new Dictionary<string, int>();
+    Dictionary<string, int> recipeQueueCounts = new Dictionary<string, int>();
     int openOrderCount;
 
     public void SetRecipeQueueCount(ComplexRecipe recipe, int count)
     {
-        recipeQueueCount[recipe.id] = count;
+        recipeQueueCounts[recipe.id] = count;
         openOrderCount += count;
     }
 
-    public int GetRemainingQueueCount(ComplexRecipe recipe) { return recipeQueueCount[recipe.id]; }
+    public int GetRemainingQueueCount(ComplexRecipe recipe) { return recipeQueueCounts[recipe.id]; }
 
     /// <summary>Finishes one order of the recipe: spawns its results and closes the order.</summary>
     public List<GameObject> CompleteWorkingOrder(ComplexRecipe recipe)
     {
         List<GameObject> products = SpawnOrderProduct(recipe);
-        if (recipeQueueCount.ContainsKey(recipe.id)) recipeQueueCount[recipe.id]--;
+        if (recipeQueueCounts.ContainsKey(recipe.id)) recipeQueueCounts[recipe.id]--;
         openOrderCount--;
         Debug.Assert(openOrderCount >= 0, "openOrderCount invalid");
         return products;

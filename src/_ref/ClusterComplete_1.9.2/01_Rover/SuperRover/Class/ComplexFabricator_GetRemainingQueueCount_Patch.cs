@@ -18,7 +18,7 @@ public class ComplexFabricator_GetRemainingQueueCount_Patch
 		}
 		if (!refResolved)
 		{
-			recipeQueueCountField = typeof(ComplexFabricator).GetField("recipeQueueCount", BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
+			recipeQueueCountField = typeof(ComplexFabricator).GetField("recipeQueueCounts", BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
 			refResolved = true;
 		}
 		if (recipeQueueCountField != null)
