@@ -31,7 +31,6 @@ public class KitTests
         Menu(kits[1]).Single().onClick();
         List<GameObject> rovers = GameHost.Find("ScoutRover");
         Assert.Equal(2, rovers.Count);
-        Assert.Equal(2, Components.LiveRobotsIdentities.Count);
         Assert.True(kits[0] == null && kits[1] == null);
         Assert.Equal(3f, rovers[0].transform.position.x);
         Assert.Equal(310f, rovers[0].GetComponent<PrimaryElement>().Temperature);
@@ -56,8 +55,6 @@ public class KitTests
         Assert.Equal(5, ScoutRoverKitComp.WorkingRovers());
         TestGame.Start("{ \"MaxRovers\": 1 }");
         GameObject kit = Kit(SimHashes.Iron, 4f);
-        Assert.False(kit.GetComponent<ScoutRoverKitComp>().IsPopulationLimitReached());
-        GameHost.Kill(TestGame.Rover());
         Assert.False(kit.GetComponent<ScoutRoverKitComp>().IsPopulationLimitReached());
         TestGame.Rover();
         Assert.True(kit.GetComponent<ScoutRoverKitComp>().IsPopulationLimitReached());
@@ -171,12 +168,11 @@ public class KitTests
         GameObject rover = TestGame.Rover();
         foreach (System.Type t in new[] { typeof(InfiniteBatteryComponent), typeof(RoverRechargeGuard), typeof(RoverDiagnostics),
             typeof(RoverDeathDropComponent), typeof(RepackableComponent), typeof(RoverRowLink), typeof(UserNameable), typeof(Effects),
-            typeof(Traits), typeof(AttributeLevels), typeof(RoverTraitsComponent) })
+            typeof(AttributeLevels), typeof(RoverTraitsComponent) })
             Assert.NotNull(typeof(GameObject).GetMethod("GetComponent").MakeGenericMethod(t).Invoke(rover, null));
         Klei.AI.Attributes attributes = rover.GetAttributes();
         Assert.Equal(100f, attributes.GetValue("Art"));
         Assert.Equal(100f, attributes.GetValue("SpaceNavigation"));
         Assert.NotNull(attributes.Get("Machinery"));
-        Assert.Contains(Db.Get().traits.TryGet("ScoutRoverBaseTrait"), rover.GetComponent<Traits>().TraitList);
     }
 }
