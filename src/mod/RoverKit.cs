@@ -624,7 +624,7 @@ namespace SuperRover
                     tt.AddMultiStringTooltip(
                         STRINGS.UI.HORIZONTAL_RULE + "\n" + usage.Invoke(__instance, null), null);
             }
-            catch (Exception) { }
+            catch (Exception e) { Debug.LogWarning($"[SuperRover] rover tooltip failed: {e.Message}"); }
         }
     }
 
