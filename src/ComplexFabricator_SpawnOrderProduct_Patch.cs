@@ -9,17 +9,17 @@ public class ComplexFabricator_SpawnOrderProduct_Patch
 	{
 		if (recipe != null && recipe.id != null && recipe.id.Contains("ScoutRoverKit") && __result != null && __result.Count > 0 && recipe.ingredients != null && recipe.ingredients.Length > 0)
 		{
-			GameObject gameObject = __result[0];
-			if ((Object)gameObject != (Object)null)
+			GameObject kit = __result[0];
+			if (kit != null)
 			{
-				PrimaryElement component = gameObject.GetComponent<PrimaryElement>();
-				if ((Object)component != (Object)null)
+				PrimaryElement primaryElement = kit.GetComponent<PrimaryElement>();
+				if (primaryElement != null)
 				{
 					Element element = ElementLoader.GetElement(recipe.ingredients[0].material);
 					if (element != null)
 					{
-						component.ElementID = element.id;
-						component.Mass = 100f;
+						primaryElement.ElementID = element.id;
+						primaryElement.Mass = 100f;
 					}
 				}
 			}

@@ -8,7 +8,7 @@ namespace SuperRover{
 		if (__instance != null && __instance.id != null && __instance.id.Contains("ScoutRoverKit"))
 		{
 			__result = AssetLoader.LoadCustomSprite();
-			return (UnityEngine.Object)__result == (UnityEngine.Object)null;
+			return __result == null;
 		}
 		return true;
 	}

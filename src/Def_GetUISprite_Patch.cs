@@ -9,30 +9,27 @@ public class Def_GetUISprite_Patch
 {
 	public static void SafeManualPatch(Harmony harmony)
 	{
-		Type typeFromHandle = typeof(Def);
-		Type typeFromHandle2 = typeof(Assets);
-		Type typeFromHandle3 = typeof(Def_GetUISprite_Patch);
 		try
 		{
-			MethodInfo method = typeFromHandle.GetMethod("GetUISprite", new Type[2]
+			MethodInfo method = typeof(Def).GetMethod("GetUISprite", new Type[2]
 			{
 				typeof(Tag),
 				typeof(string)
 			});
 			if (method != null)
 			{
-				harmony.Patch(method, new HarmonyMethod(typeFromHandle3, "Prefix1", (Type[])null), (HarmonyMethod)null, (HarmonyMethod)null, (HarmonyMethod)null);
+				harmony.Patch(method, new HarmonyMethod(typeof(Def_GetUISprite_Patch), "Prefix1"));
 			}
-			MethodInfo method2 = typeFromHandle.GetMethod("GetUISprite", new Type[2]
+			MethodInfo method2 = typeof(Def).GetMethod("GetUISprite", new Type[2]
 			{
 				typeof(object),
 				typeof(string)
 			});
 			if (method2 != null)
 			{
-				harmony.Patch(method2, new HarmonyMethod(typeFromHandle3, "Prefix2", (Type[])null), (HarmonyMethod)null, (HarmonyMethod)null, (HarmonyMethod)null);
+				harmony.Patch(method2, new HarmonyMethod(typeof(Def_GetUISprite_Patch), "Prefix2"));
 			}
-			MethodInfo method3 = typeFromHandle.GetMethod("GetUISprite", new Type[3]
+			MethodInfo method3 = typeof(Def).GetMethod("GetUISprite", new Type[3]
 			{
 				typeof(object),
 				typeof(string),
@@ -40,17 +37,17 @@ public class Def_GetUISprite_Patch
 			});
 			if (method3 != null)
 			{
-				harmony.Patch(method3, new HarmonyMethod(typeFromHandle3, "Prefix3", (Type[])null), (HarmonyMethod)null, (HarmonyMethod)null, (HarmonyMethod)null);
+				harmony.Patch(method3, new HarmonyMethod(typeof(Def_GetUISprite_Patch), "Prefix3"));
 			}
-			MethodInfo method4 = typeFromHandle2.GetMethod("GetSprite", new Type[1] { typeof(Tag) });
+			MethodInfo method4 = typeof(Assets).GetMethod("GetSprite", new Type[1] { typeof(Tag) });
 			if (method4 != null)
 			{
-				harmony.Patch(method4, new HarmonyMethod(typeof(Assets_GetSprite_Patch), "Prefix1", (Type[])null), (HarmonyMethod)null, (HarmonyMethod)null, (HarmonyMethod)null);
+				harmony.Patch(method4, new HarmonyMethod(typeof(Assets_GetSprite_Patch), "Prefix1"));
 			}
-			MethodInfo method5 = typeFromHandle2.GetMethod("GetSprite", new Type[1] { typeof(HashedString) });
+			MethodInfo method5 = typeof(Assets).GetMethod("GetSprite", new Type[1] { typeof(HashedString) });
 			if (method5 != null)
 			{
-				harmony.Patch(method5, new HarmonyMethod(typeof(Assets_GetSprite_Patch), "Prefix2", (Type[])null), (HarmonyMethod)null, (HarmonyMethod)null, (HarmonyMethod)null);
+				harmony.Patch(method5, new HarmonyMethod(typeof(Assets_GetSprite_Patch), "Prefix2"));
 			}
 		}
 		catch (Exception)
@@ -64,10 +61,10 @@ public class Def_GetUISprite_Patch
 		{
 			return false;
 		}
-		string text = tag.Name;
-		if (!(text == "ScoutRoverKit") && !(text == "scout_rover_kit") && !(text == "ScoutBot"))
+		string name = tag.Name;
+		if (!(name == "ScoutRoverKit") && !(name == "scout_rover_kit") && !(name == "ScoutBot"))
 		{
-			return text == "ScoutRover";
+			return name == "ScoutRover";
 		}
 		return true;
 	}
@@ -85,10 +82,10 @@ public class Def_GetUISprite_Patch
 	{
 		try
 		{
-			Sprite val = AssetLoader.LoadCustomSprite();
-			if ((UnityEngine.Object)val != (UnityEngine.Object)null)
+			Sprite sprite = AssetLoader.LoadCustomSprite();
+			if (sprite != null)
 			{
-				result = new Tuple<Sprite, Color>(val, Color.white);
+				result = new Tuple<Sprite, Color>(sprite, Color.white);
 				return false;
 			}
 		}
@@ -109,39 +106,39 @@ public class Def_GetUISprite_Patch
 
 	public static bool Prefix2(object obj, string facadeID, ref Tuple<Sprite, Color> __result)
 	{
-		Tag invalid = Tag.Invalid;
+		Tag tag = Tag.Invalid;
 		if (obj != null)
 		{
 			if (obj is GameObject)
 			{
-				KPrefabID component = ((GameObject)obj).GetComponent<KPrefabID>();
-				if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+				KPrefabID kPrefabID = ((GameObject)obj).GetComponent<KPrefabID>();
+				if (kPrefabID != null)
 				{
-					invalid = component.PrefabTag;
+					tag = kPrefabID.PrefabTag;
 				}
 			}
 			else if (obj is KPrefabID)
 			{
-				invalid = ((KPrefabID)obj).PrefabTag;
+				tag = ((KPrefabID)obj).PrefabTag;
 			}
 			else if (obj is Tag)
 			{
-				invalid = (Tag)obj;
+				tag = (Tag)obj;
 			}
 			else if (obj is ComplexRecipe)
 			{
 				ComplexRecipe complexRecipe = (ComplexRecipe)obj;
 				if (complexRecipe.id != null && complexRecipe.id.IndexOf("ScoutRoverKit", StringComparison.OrdinalIgnoreCase) >= 0)
 				{
-					invalid = "ScoutRoverKit";
+					tag = "ScoutRoverKit";
 				}
 				else if (complexRecipe.results != null && complexRecipe.results.Length > 0)
 				{
-					invalid = complexRecipe.results[0].material;
+					tag = complexRecipe.results[0].material;
 				}
 			}
 		}
-		if (!IsTarget(invalid))
+		if (!IsTarget(tag))
 		{
 			return true;
 		}
@@ -150,39 +147,39 @@ public class Def_GetUISprite_Patch
 
 	public static bool Prefix3(object item, string animName, bool centered, ref Tuple<Sprite, Color> __result)
 	{
-		Tag invalid = Tag.Invalid;
+		Tag tag = Tag.Invalid;
 		if (item != null)
 		{
 			if (item is GameObject)
 			{
-				KPrefabID component = ((GameObject)item).GetComponent<KPrefabID>();
-				if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+				KPrefabID kPrefabID = ((GameObject)item).GetComponent<KPrefabID>();
+				if (kPrefabID != null)
 				{
-					invalid = component.PrefabTag;
+					tag = kPrefabID.PrefabTag;
 				}
 			}
 			else if (item is KPrefabID)
 			{
-				invalid = ((KPrefabID)item).PrefabTag;
+				tag = ((KPrefabID)item).PrefabTag;
 			}
 			else if (item is Tag)
 			{
-				invalid = (Tag)item;
+				tag = (Tag)item;
 			}
 			else if (item is ComplexRecipe)
 			{
 				ComplexRecipe complexRecipe = (ComplexRecipe)item;
 				if (complexRecipe.id != null && complexRecipe.id.IndexOf("ScoutRoverKit", StringComparison.OrdinalIgnoreCase) >= 0)
 				{
-					invalid = "ScoutRoverKit";
+					tag = "ScoutRoverKit";
 				}
 				else if (complexRecipe.results != null && complexRecipe.results.Length > 0)
 				{
-					invalid = complexRecipe.results[0].material;
+					tag = complexRecipe.results[0].material;
 				}
 			}
 		}
-		if (!IsTarget(invalid))
+		if (!IsTarget(tag))
 		{
 			return true;
 		}
@@ -197,7 +194,7 @@ public static class Assets_GetSprite_Patch
 		if (Def_GetUISprite_Patch.IsTarget(tag))
 		{
 			__result = AssetLoader.LoadCustomSprite();
-			return (UnityEngine.Object)__result == (UnityEngine.Object)null;
+			return __result == null;
 		}
 		return true;
 	}
@@ -207,7 +204,7 @@ public static class Assets_GetSprite_Patch
 		if (Def_GetUISprite_Patch.IsTarget(tag))
 		{
 			__result = AssetLoader.LoadCustomSprite();
-			return (UnityEngine.Object)__result == (UnityEngine.Object)null;
+			return __result == null;
 		}
 		return true;
 	}
@@ -217,13 +214,13 @@ public static class KBAC_GetUISprite_Patch
 {
 	public static bool Prefix(KBatchedAnimController __instance, ref Tuple<Sprite, Color> __result)
 	{
-		KPrefabID component = __instance.GetComponent<KPrefabID>();
-		if ((UnityEngine.Object)component != (UnityEngine.Object)null && Def_GetUISprite_Patch.IsTarget(component.PrefabTag))
+		KPrefabID kPrefabID = __instance.GetComponent<KPrefabID>();
+		if (kPrefabID != null && Def_GetUISprite_Patch.IsTarget(kPrefabID.PrefabTag))
 		{
-			Sprite val = AssetLoader.LoadCustomSprite();
-			if ((UnityEngine.Object)val != (UnityEngine.Object)null)
+			Sprite sprite = AssetLoader.LoadCustomSprite();
+			if (sprite != null)
 			{
-				__result = new Tuple<Sprite, Color>(val, Color.white);
+				__result = new Tuple<Sprite, Color>(sprite, Color.white);
 				return false;
 			}
 		}

@@ -16,10 +16,9 @@ public class FetchAreaChore_States_Lambda_Patch
 			{
 				try
 				{
-					List<CodeInstruction> originalInstructions = PatchProcessor.GetOriginalInstructions(methodInfo);
-					foreach (CodeInstruction item in originalInstructions)
+					foreach (CodeInstruction instruction in PatchProcessor.GetOriginalInstructions(methodInfo))
 					{
-						if (item.operand != null && item.operand.ToString().Contains("KBatchedAnimTracker"))
+						if (instruction.operand != null && instruction.operand.ToString().Contains("KBatchedAnimTracker"))
 						{
 							return methodInfo;
 						}

@@ -10,29 +10,29 @@ public class KBatchedAnimController_Play_Patch
 	{
 		try
 		{
-			if ((UnityEngine.Object)__instance == (UnityEngine.Object)null || (UnityEngine.Object)((Component)__instance).gameObject == (UnityEngine.Object)null)
+			if (__instance == null || __instance.gameObject == null)
 			{
 				return true;
 			}
-			KPrefabID component = ((Component)__instance).GetComponent<KPrefabID>();
-			if ((UnityEngine.Object)component == (UnityEngine.Object)null || (!component.HasTag((Tag)"ScoutRover") && !component.HasTag((Tag)"ScoutBot")))
+			KPrefabID kPrefabID = __instance.GetComponent<KPrefabID>();
+			if (kPrefabID == null || (!kPrefabID.HasTag((Tag)"ScoutRover") && !kPrefabID.HasTag((Tag)"ScoutBot")))
 			{
 				return true;
 			}
-			bool flag = true;
+			bool isRover = true;
 			bool isMovingToChargeArea = false;
 			try
 			{
-				Navigator component2 = ((Component)__instance).GetComponent<Navigator>();
-				if ((UnityEngine.Object)component2 != (UnityEngine.Object)null && ReflectCache.fTransitionDriver != null)
+				Navigator navigator = __instance.GetComponent<Navigator>();
+				if (navigator != null && ReflectCache.fTransitionDriver != null)
 				{
-					object value = ReflectCache.fTransitionDriver.GetValue(component2);
-					if (value != null && ReflectCache.fTransition != null)
+					object driver = ReflectCache.fTransitionDriver.GetValue(navigator);
+					if (driver != null && ReflectCache.fTransition != null)
 					{
-						object value2 = ReflectCache.fTransition.GetValue(value);
-						if (value2 != null && ReflectCache.fEnd != null)
+						object transition = ReflectCache.fTransition.GetValue(driver);
+						if (transition != null && ReflectCache.fEnd != null)
 						{
-							NavType navType = (NavType)ReflectCache.fEnd.GetValue(value2);
+							NavType navType = (NavType)ReflectCache.fEnd.GetValue(transition);
 							if (navType == NavType.Tube)
 							{
 								isMovingToChargeArea = true;
@@ -44,7 +44,7 @@ public class KBatchedAnimController_Play_Patch
 			catch (Exception)
 			{
 			}
-			if (!flag && !isMovingToChargeArea)
+			if (!isRover && !isMovingToChargeArea)
 			{
 				return true;
 			}
@@ -52,32 +52,32 @@ public class KBatchedAnimController_Play_Patch
 			{
 				HashedString pendingAnim = anim_name;
 				anim_name = "hover";
-				RoverTransitionRecovery component3 = ((Component)__instance).GetComponent<RoverTransitionRecovery>();
-				if ((UnityEngine.Object)component3 != (UnityEngine.Object)null)
+				RoverTransitionRecovery recovery = __instance.GetComponent<RoverTransitionRecovery>();
+				if (recovery != null)
 				{
-					component3.pendingAnim = pendingAnim;
-					component3.pendingController = __instance;
+					recovery.pendingAnim = pendingAnim;
+					recovery.pendingController = __instance;
 					if (isMovingToChargeArea)
 					{
-						component3.pendingTimer = 0f;
-						component3.isManeuver = false;
+						recovery.pendingTimer = 0f;
+						recovery.isManeuver = false;
 					}
 					else
 					{
 						if (pendingAnim.HashValue == 1410188730 || pendingAnim.HashValue == -1654478913)
 						{
-							component3.pendingTimer = 0.15f;
-							component3.isManeuver = false;
+							recovery.pendingTimer = 0.15f;
+							recovery.isManeuver = false;
 						}
 						else if (pendingAnim.HashValue == -17081860 || pendingAnim.HashValue == 420810836)
 						{
-							component3.pendingTimer = 0.5f;
-							component3.isManeuver = true;
+							recovery.pendingTimer = 0.5f;
+							recovery.isManeuver = true;
 						}
 						else
 						{
-							component3.pendingTimer = 0.1f;
-							component3.isManeuver = false;
+							recovery.pendingTimer = 0.1f;
+							recovery.isManeuver = false;
 						}
 					}
 				}

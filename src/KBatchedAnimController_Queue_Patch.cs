@@ -11,19 +11,19 @@ public class KBatchedAnimController_Queue_Patch
 	{
 		try
 		{
-			if ((UnityEngine.Object)__instance == (UnityEngine.Object)null || (UnityEngine.Object)((Component)__instance).gameObject == (UnityEngine.Object)null)
+			if (__instance == null || __instance.gameObject == null)
 			{
 				return true;
 			}
-			KPrefabID component = ((Component)__instance).GetComponent<KPrefabID>();
-			if ((UnityEngine.Object)component == (UnityEngine.Object)null || (!component.HasTag((Tag)"ScoutRover") && !component.HasTag((Tag)"ScoutBot")))
+			KPrefabID kPrefabID = __instance.GetComponent<KPrefabID>();
+			if (kPrefabID == null || (!kPrefabID.HasTag((Tag)"ScoutRover") && !kPrefabID.HasTag((Tag)"ScoutBot")))
 			{
 				return true;
 			}
 			if (!__instance.HasAnimation(anim_name))
 			{
 				anim_name = "hover";
-				((Component)__instance).gameObject.Trigger(-1061186183, (object)null);
+				__instance.gameObject.Trigger(-1061186183);
 			}
 		}
 		catch (Exception)

@@ -9,16 +9,16 @@ public class PlantFiberProducer_OnHarvest_Patch
 	public static bool Prefix(PlantFiberProducer __instance, object obj)
 	{
 		Harvestable harvestable = obj as Harvestable;
-		if ((UnityEngine.Object)harvestable == (UnityEngine.Object)null || (UnityEngine.Object)harvestable.completed_by == (UnityEngine.Object)null)
+		if (harvestable == null || harvestable.completed_by == null)
 		{
 			return false;
 		}
-		GameObject gameObject = harvestable.completed_by.gameObject;
-		if ((UnityEngine.Object)gameObject.GetComponent<MinionResume>() != (UnityEngine.Object)null)
+		GameObject worker = harvestable.completed_by.gameObject;
+		if (worker.GetComponent<MinionResume>() != null)
 		{
 			return true;
 		}
-		if (ModUtil.IsRover(gameObject) || ((UnityEngine.Object)gameObject).name.Contains("ScoutRover"))
+		if (ModUtil.IsRover(worker) || worker.name.Contains("ScoutRover"))
 		{
 			MethodInfo method = typeof(PlantFiberProducer).GetMethod("SpawnPlantFiber", BindingFlags.Instance | BindingFlags.NonPublic);
 			if (method != null)

@@ -12,44 +12,44 @@ namespace SuperRover{
 	protected override void OnSpawn()
 	{
 		base.OnSpawn();
-		((KMonoBehaviour)this).Subscribe<RepackableComponent>(493375141, OnRefreshUserMenuDelegate);
-		((KMonoBehaviour)this).Subscribe(1623392196, (Action<object>)OnDiedRefresh);
+		Subscribe<RepackableComponent>(493375141, OnRefreshUserMenuDelegate);
+		Subscribe(1623392196, OnDiedRefresh);
 	}
 
 	protected override void OnCleanUp()
 	{
-		((KMonoBehaviour)this).Unsubscribe<RepackableComponent>(493375141, OnRefreshUserMenuDelegate, false);
-		((KMonoBehaviour)this).Unsubscribe(1623392196, (Action<object>)OnDiedRefresh);
+		Unsubscribe<RepackableComponent>(493375141, OnRefreshUserMenuDelegate, false);
+		Unsubscribe(1623392196, OnDiedRefresh);
 		base.OnCleanUp();
 	}
 
 	private void OnDiedRefresh(object data)
 	{
-		if ((UnityEngine.Object)Game.Instance != (UnityEngine.Object)null && Game.Instance.userMenu != null)
+		if (Game.Instance != null && Game.Instance.userMenu != null)
 		{
-			Game.Instance.userMenu.Refresh(((Component)this).gameObject);
+			Game.Instance.userMenu.Refresh(gameObject);
 		}
 	}
 
 	public bool IsShutDown()
 	{
-		if (((Component)this).gameObject.HasTag(GameTags.Dead))
+		if (gameObject.HasTag(GameTags.Dead))
 		{
 			return true;
 		}
-		Operational component = ((Component)this).GetComponent<Operational>();
-		if ((UnityEngine.Object)component != (UnityEngine.Object)null && !component.IsOperational)
+		Operational operational = GetComponent<Operational>();
+		if (operational != null && !operational.IsOperational)
 		{
 			return true;
 		}
-		AmountInstance batteryAmount = Db.Get().Amounts.InternalChemicalBattery.Lookup(((Component)this).gameObject);
+		AmountInstance batteryAmount = Db.Get().Amounts.InternalChemicalBattery.Lookup(gameObject);
 		if (batteryAmount != null && batteryAmount.value <= 0f)
 		{
 			return true;
 		}
-		foreach (RobotAi.Instance item in Components.LiveRobotsIdentities.Items)
+		foreach (RobotAi.Instance robot in Components.LiveRobotsIdentities.Items)
 		{
-			if (item != null && (UnityEngine.Object)((StateMachine.Instance)item).gameObject == (UnityEngine.Object)((Component)this).gameObject)
+			if (robot != null && robot.gameObject == gameObject)
 			{
 				return false;
 			}
@@ -61,7 +61,7 @@ namespace SuperRover{
 	{
 		if (!IsShutDown())
 		{
-			Game.Instance.userMenu.AddButton(((Component)this).gameObject, new KIconButtonMenu.ButtonInfo("action_empty_contents", "Repack into Kit", OnRepackClicked, Action.NumActions, (Action<GameObject>)null, (Action<KIconButtonMenu.ButtonInfo>)null, (Texture)null, "Pack this Rover safely back into a transportable Kit.", true), 2f);
+			Game.Instance.userMenu.AddButton(gameObject, new KIconButtonMenu.ButtonInfo("action_empty_contents", "Repack into Kit", OnRepackClicked, Action.NumActions, null, null, null, "Pack this Rover safely back into a transportable Kit.", true), 2f);
 		}
 	}
 
@@ -71,34 +71,34 @@ namespace SuperRover{
 		{
 			if (!IsShutDown())
 			{
-				Vector3 pos = ((Component)this).transform.position;
+				Vector3 pos = transform.position;
 				GameObject prefab = Assets.GetPrefab((Tag)"ScoutRoverKit");
-				if ((UnityEngine.Object)prefab != (UnityEngine.Object)null)
+				if (prefab != null)
 				{
-					GameObject val = GameUtil.KInstantiate(prefab, pos, Grid.SceneLayer.Ore, (string)null, 0);
-					if ((UnityEngine.Object)val != (UnityEngine.Object)null)
+					GameObject kit = GameUtil.KInstantiate(prefab, pos, Grid.SceneLayer.Ore);
+					if (kit != null)
 					{
-						PrimaryElement component = val.GetComponent<PrimaryElement>();
-						PrimaryElement component2 = ((Component)this).GetComponent<PrimaryElement>();
-						if ((UnityEngine.Object)component != (UnityEngine.Object)null && (UnityEngine.Object)component2 != (UnityEngine.Object)null)
+						PrimaryElement kitElement = kit.GetComponent<PrimaryElement>();
+						PrimaryElement roverElement = GetComponent<PrimaryElement>();
+						if (kitElement != null && roverElement != null)
 						{
-							component.ElementID = component2.ElementID;
-							component.Temperature = component2.Temperature;
+							kitElement.ElementID = roverElement.ElementID;
+							kitElement.Temperature = roverElement.Temperature;
 						}
-						val.SetActive(true);
+						kit.SetActive(true);
 					}
 				}
-				RoverDeathDropComponent component3 = ((Component)this).GetComponent<RoverDeathDropComponent>();
-				if ((UnityEngine.Object)component3 != (UnityEngine.Object)null)
+				RoverDeathDropComponent deathDrop = GetComponent<RoverDeathDropComponent>();
+				if (deathDrop != null)
 				{
-					component3.dropped = true;
+					deathDrop.dropped = true;
 				}
-				Util.KDestroyGameObject(((Component)this).gameObject);
+				Util.KDestroyGameObject(gameObject);
 			}
 		}
 		catch (Exception ex)
 		{
-			Debug.LogWarning((object)("[SuperRover] Repack failed: " + ((object)ex).ToString()));
+			Debug.LogWarning("[SuperRover] Repack failed: " + ex.ToString());
 		}
 	}
 }

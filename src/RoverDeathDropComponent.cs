@@ -8,11 +8,11 @@ namespace SuperRover{
 	protected override void OnSpawn()
 	{
 		base.OnSpawn();
-		((KMonoBehaviour)this).Subscribe(1623392196, (Action<object>)OnDied);
-		Butcherable component = ((Component)this).GetComponent<Butcherable>();
-		if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+		Subscribe(1623392196, OnDied);
+		Butcherable butcherable = GetComponent<Butcherable>();
+		if (butcherable != null)
 		{
-			UnityEngine.Object.Destroy((UnityEngine.Object)component);
+			UnityEngine.Object.Destroy(butcherable);
 		}
 	}
 
@@ -23,7 +23,7 @@ namespace SuperRover{
 
 	protected override void OnCleanUp()
 	{
-		if (!dropped && !App.IsExiting && !Game.IsQuitting() && !KMonoBehaviour.isLoadingScene && (UnityEngine.Object)Game.Instance != (UnityEngine.Object)null)
+		if (!dropped && !App.IsExiting && !Game.IsQuitting() && !KMonoBehaviour.isLoadingScene && Game.Instance != null)
 		{
 			SpawnMetal();
 		}
@@ -35,20 +35,20 @@ namespace SuperRover{
 		if (!dropped)
 		{
 			dropped = true;
-			PrimaryElement component = ((Component)this).GetComponent<PrimaryElement>();
-			SimHashes id = ((!((UnityEngine.Object)component != (UnityEngine.Object)null) || component.ElementID == (SimHashes)976099455 || component.ElementID == SimHashes.Vacuum) ? SimHashes.Steel : component.ElementID);
-			Vector3 position = ((Component)this).transform.position;
+			PrimaryElement roverElement = GetComponent<PrimaryElement>();
+			SimHashes id = ((roverElement == null || roverElement.ElementID == SimHashes.Unobtanium || roverElement.ElementID == SimHashes.Vacuum) ? SimHashes.Steel : roverElement.ElementID);
+			Vector3 position = transform.position;
 			GameObject prefab = Assets.GetPrefab(id.CreateTag());
-			GameObject val = GameUtil.KInstantiate(prefab, position, Grid.SceneLayer.Ore, (string)null, 0);
-			if ((UnityEngine.Object)val != (UnityEngine.Object)null)
+			GameObject metal = GameUtil.KInstantiate(prefab, position, Grid.SceneLayer.Ore);
+			if (metal != null)
 			{
-				PrimaryElement component2 = val.GetComponent<PrimaryElement>();
-				if ((UnityEngine.Object)component2 != (UnityEngine.Object)null)
+				PrimaryElement metalElement = metal.GetComponent<PrimaryElement>();
+				if (metalElement != null)
 				{
-					component2.Mass = 50f;
-					component2.Temperature = ((!((UnityEngine.Object)component != (UnityEngine.Object)null)) ? 293f : component.Temperature);
+					metalElement.Mass = 50f;
+					metalElement.Temperature = (roverElement == null ? 293f : roverElement.Temperature);
 				}
-				val.SetActive(true);
+				metal.SetActive(true);
 			}
 		}
 	}

@@ -6,8 +6,8 @@ namespace SuperRover{
 	protected override void OnSpawn()
 	{
 		base.OnSpawn();
-		Attributes attributes = ((Component)this).gameObject.GetAttributes();
-		if (attributes != null && (Object)Db.Get() != (Object)null && Db.Get().Attributes != null)
+		Attributes attributes = gameObject.GetAttributes();
+		if (attributes != null && Db.Get() != null && Db.Get().Attributes != null)
 		{
 			if (Db.Get().Attributes.Art != null)
 			{

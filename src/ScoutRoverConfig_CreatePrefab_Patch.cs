@@ -19,27 +19,25 @@ public class ScoutRoverConfig_CreatePrefab_Patch
 		__result.AddOrGet<AttributeLevels>();
 		__result.AddOrGet<Navigator>();
 		Modifiers modifiers = __result.AddOrGet<Modifiers>();
-		if ((UnityEngine.Object)modifiers != (UnityEngine.Object)null)
+		if (modifiers != null)
 		{
 			if (modifiers.initialAmounts == null)
 			{
-				modifiers.initialAmounts = (new List<string>());
+				modifiers.initialAmounts = new List<string>();
 			}
 			if (modifiers.initialAttributes == null)
 			{
-				modifiers.initialAttributes = (new List<string>());
+				modifiers.initialAttributes = new List<string>();
 			}
-			string[] array = new string[6] { "Learning", "Machinery", "Construction", "Botanist", "Athletics", "Art" };
-			foreach (string id in array)
+			foreach (string id in new string[] { "Learning", "Machinery", "Construction", "Botanist", "Athletics", "Art" })
 			{
 				AddAttribute(modifiers, id);
 			}
 			try
 			{
-				string[] all_ATTRIBUTES = TUNING.DUPLICANTSTATS.ALL_ATTRIBUTES;
-				foreach (string id2 in all_ATTRIBUTES)
+				foreach (string id in TUNING.DUPLICANTSTATS.ALL_ATTRIBUTES)
 				{
-					AddAttribute(modifiers, id2);
+					AddAttribute(modifiers, id);
 				}
 			}
 			catch (Exception)
@@ -57,11 +55,11 @@ public class ScoutRoverConfig_CreatePrefab_Patch
 		__result.AddOrGet<RoverRowLink>();
 		try
 		{
-			if ((UnityEngine.Object)modifiers != (UnityEngine.Object)null && modifiers.initialTraits != null)
+			if (modifiers != null && modifiers.initialTraits != null)
 			{
-				foreach (string item in modifiers.initialTraits)
+				foreach (string traitId in modifiers.initialTraits)
 				{
-					Trait trait = Db.Get().traits.TryGet(item);
+					Trait trait = Db.Get().traits.TryGet(traitId);
 					if (trait != null)
 					{
 						trait.disabledChoreGroups = ModUtil.ModDisabledChoreGroups();
@@ -71,7 +69,7 @@ public class ScoutRoverConfig_CreatePrefab_Patch
 		}
 		catch (Exception ex)
 		{
-			Debug.LogWarning((object)("[SuperRover] rover trait groups: " + ex.Message));
+			Debug.LogWarning("[SuperRover] rover trait groups: " + ex.Message);
 		}
 	}
 

@@ -7,14 +7,14 @@ public static class TableRow_SelectAndFocusMinion_Rovers_Patch
 	public static bool Prefix(TableRow __instance)
 	{
 		RoverAssignablesProxy roverAssignablesProxy = __instance.GetIdentity() as RoverAssignablesProxy;
-		if ((Object)roverAssignablesProxy == (Object)null || (Object)roverAssignablesProxy.rover == (Object)null)
+		if (roverAssignablesProxy == null || roverAssignablesProxy.rover == null)
 		{
 			return true;
 		}
-		KSelectable component = ((Component)roverAssignablesProxy.rover).GetComponent<KSelectable>();
-		if ((Object)component != (Object)null && (Object)SelectTool.Instance != (Object)null)
+		KSelectable selectable = roverAssignablesProxy.rover.GetComponent<KSelectable>();
+		if (selectable != null && SelectTool.Instance != null)
 		{
-			SelectTool.Instance.SelectAndFocus(roverAssignablesProxy.rover.transform.GetPosition(), component, new Vector3(8f, 0f, 0f));
+			SelectTool.Instance.SelectAndFocus(roverAssignablesProxy.rover.transform.GetPosition(), selectable, new Vector3(8f, 0f, 0f));
 		}
 		return false;
 	}

@@ -7,7 +7,7 @@ public class Workable_CompleteWork_Patch
 {
 	public static void SafeAddExperienceWithAptitude(MinionResume instance, string skillGroup, float multiplier, float aptitudeMultiplier)
 	{
-		if ((UnityEngine.Object)instance != (UnityEngine.Object)null)
+		if (instance != null)
 		{
 			instance.AddExperienceWithAptitude(skillGroup, multiplier, aptitudeMultiplier);
 		}
@@ -15,19 +15,19 @@ public class Workable_CompleteWork_Patch
 
 	public static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
 	{
-		MethodInfo method = typeof(MinionResume).GetMethod("AddExperienceWithAptitude", BindingFlags.Instance | BindingFlags.Public);
-		MethodInfo method2 = typeof(Workable_CompleteWork_Patch).GetMethod("SafeAddExperienceWithAptitude", BindingFlags.Static | BindingFlags.Public);
-		if (method == null)
+		MethodInfo targetMethod = typeof(MinionResume).GetMethod("AddExperienceWithAptitude", BindingFlags.Instance | BindingFlags.Public);
+		MethodInfo proxyMethod = typeof(Workable_CompleteWork_Patch).GetMethod("SafeAddExperienceWithAptitude", BindingFlags.Static | BindingFlags.Public);
+		if (targetMethod == null)
 		{
 			Debug.LogWarning("[SuperRover] Target Method AddExperienceWithAptitude not found!");
 		}
-		if (method2 == null)
+		if (proxyMethod == null)
 		{
 			Debug.LogWarning("[SuperRover] Proxy Method SafeAddExperienceWithAptitude not found!");
 		}
-		if (method != null && method2 != null)
+		if (targetMethod != null && proxyMethod != null)
 		{
-			return Transpilers.MethodReplacer(instructions, method, method2);
+			return Transpilers.MethodReplacer(instructions, targetMethod, proxyMethod);
 		}
 		return instructions;
 	}
