@@ -1,7 +1,6 @@
 using HarmonyLib;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions.Comparers;
 namespace SuperRover{
     [HarmonyPatch(typeof(KAnimControllerBase), "Play", new System.Type[] { typeof(HashedString), typeof(KAnim.PlayMode), typeof(float), typeof(float) })]
 public class KBatchedAnimController_Play_Patch

@@ -2,7 +2,6 @@ using HarmonyLib;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions.Comparers;
 namespace SuperRover{
     [HarmonyPatch(typeof(KAnimControllerBase), "Queue", new System.Type[] { typeof(HashedString), typeof(KAnim.PlayMode), typeof(float), typeof(float) })]
 public class KBatchedAnimController_Queue_Patch

@@ -7,7 +7,6 @@ using Database;
 using Klei.AI;
 using Klei;
 using UnityEngine;
-using SuperRover;
 
 namespace SuperRover
 {
@@ -97,8 +96,8 @@ namespace SuperRover
     /// </summary>
     public static bool PermittedByPlayer(ref Chore.Precondition.Context context)
     {
-        Chore chore0 = context.chore;
-        ChoreType ct = context.choreTypeForPermission ?? (chore0 != null ? chore0.choreType : null);
+        Chore chore = context.chore;
+        ChoreType ct = context.choreTypeForPermission ?? (chore != null ? chore.choreType : null);
         if (ct == null || ct.groups == null || ct.groups.Length == 0)
             return true;
         ChoreConsumer consumer = context.consumerState != null ? context.consumerState.consumer : null;

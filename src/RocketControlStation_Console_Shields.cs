@@ -10,15 +10,15 @@ namespace SuperRover
     {
         public static IEnumerable<MethodBase> TargetMethods()
         {
-            yield return AccessTools.Method(AccessTools.TypeByName("RocketControlStationLaunchWorkable"), "OnStartWork", null, null);
-            yield return AccessTools.Method(AccessTools.TypeByName("RocketControlStationIdleWorkable"), "OnStartWork", null, null);
+            yield return AccessTools.Method(AccessTools.TypeByName("RocketControlStationLaunchWorkable"), "OnStartWork");
+            yield return AccessTools.Method(AccessTools.TypeByName("RocketControlStationIdleWorkable"), "OnStartWork");
         }
 
         public static Exception Finalizer(Exception __exception, WorkerBase worker)
         {
             if (__exception is NullReferenceException && worker != null)
             {
-                if (KPrefabIDExtensions.HasTag(worker, "ScoutRover") || KPrefabIDExtensions.HasTag(worker, "ScoutBot"))
+                if (worker.HasTag("ScoutRover") || worker.HasTag("ScoutBot"))
                 {
                     return null;
                 }
@@ -32,13 +32,13 @@ namespace SuperRover
     {
         public static MethodBase TargetMethod()
         {
-            Type presentType = AccessTools.TypeByName("RocketControlStation");
-            if (presentType != null)
+            Type stationType = AccessTools.TypeByName("RocketControlStation");
+            if (stationType != null)
             {
-                Type innerType = presentType.GetNestedType("StatesInstance", BindingFlags.Public | BindingFlags.NonPublic);
+                Type innerType = stationType.GetNestedType("StatesInstance", BindingFlags.Public | BindingFlags.NonPublic);
                 if (innerType != null)
                 {
-                    return AccessTools.Method(innerType, "SetPilotSpeedMult", null, null);
+                    return AccessTools.Method(innerType, "SetPilotSpeedMult");
                 }
             }
             return null;
@@ -48,7 +48,7 @@ namespace SuperRover
         {
             if (__exception is NullReferenceException && pilot != null)
             {
-                if (KPrefabIDExtensions.HasTag(pilot, "ScoutRover") || KPrefabIDExtensions.HasTag(pilot, "ScoutBot"))
+                if (pilot.HasTag("ScoutRover") || pilot.HasTag("ScoutBot"))
                 {
                     return null;
                 }

@@ -120,17 +120,17 @@ namespace SuperRover
                 // Also dump one Duplicant's chore state (to see what's blocking it),
                 // only from the rover with the lowest instance id.
 	                if (Components.LiveMinionIdentities.Count > 0 && this.GetInstanceID() == FirstRoverId()) {
-	                    MinionIdentity _dup = Components.LiveMinionIdentities.Items[0];
-	                    ChoreConsumer _dc = _dup.GetComponent<ChoreConsumer>();
-	                    ChoreDriver _dch = _dup.GetComponent<ChoreDriver>();
-	                    Chore _dchore = _dch != null ? _dch.GetCurrentChore() : null;
+	                    MinionIdentity dupe = Components.LiveMinionIdentities.Items[0];
+	                    ChoreConsumer dupeConsumer = dupe.GetComponent<ChoreConsumer>();
+	                    ChoreDriver dupeDriver = dupe.GetComponent<ChoreDriver>();
+	                    Chore dupeChore = dupeDriver != null ? dupeDriver.GetCurrentChore() : null;
 	                    int okD = 0, failD = 0;
-                    var failD2 = new Dictionary<string, int>();
-                    if (_dc != null) { var s2 = _dc.GetLastPreconditionSnapshot(); if (s2 != null) { okD = s2.succeededContexts.Count; failD = s2.failedContexts.Count;
-                        foreach (var c in s2.failedContexts) { string id = "?"; try { var pl = c.chore != null ? c.chore.GetPreconditions() : null; if (pl != null && c.failedPreconditionId >= 0 && c.failedPreconditionId < pl.Count) id = pl[c.failedPreconditionId].condition.id; } catch (Exception) { } int v; failD2.TryGetValue(id, out v); failD2[id] = v + 1; } } }
-	                    StringBuilder fd = new StringBuilder(); foreach (var kv in failD2) fd.Append(kv.Key).Append('=').Append(kv.Value).Append(' ');
-	                    int dcell = Grid.PosToCell(_dup.gameObject); int alx, aly; Grid.CellToXY(dcell, out alx, out aly);
-	                    Debug.Log("[SuperRover][diag] DUPE " + _dup.GetProperName() + " at " + alx + "," + aly + " world=" + ClusterUtil.GetMyWorldId(_dup) + " chore=" + (_dchore != null && _dchore.choreType != null ? _dchore.choreType.Id : "-") + " errands ok/failed=" + okD + "/" + failD + " failedBy=" + fd.ToString().Trim() + " dupes=" + Components.LiveMinionIdentities.Count);
+                    var dupeFailedBy = new Dictionary<string, int>();
+                    if (dupeConsumer != null) { var s2 = dupeConsumer.GetLastPreconditionSnapshot(); if (s2 != null) { okD = s2.succeededContexts.Count; failD = s2.failedContexts.Count;
+                        foreach (var c in s2.failedContexts) { string id = "?"; try { var pl = c.chore != null ? c.chore.GetPreconditions() : null; if (pl != null && c.failedPreconditionId >= 0 && c.failedPreconditionId < pl.Count) id = pl[c.failedPreconditionId].condition.id; } catch (Exception) { } int v; dupeFailedBy.TryGetValue(id, out v); dupeFailedBy[id] = v + 1; } } }
+	                    StringBuilder fd = new StringBuilder(); foreach (var kv in dupeFailedBy) fd.Append(kv.Key).Append('=').Append(kv.Value).Append(' ');
+	                    int dcell = Grid.PosToCell(dupe.gameObject); int alx, aly; Grid.CellToXY(dcell, out alx, out aly);
+	                    Debug.Log("[SuperRover][diag] DUPE " + dupe.GetProperName() + " at " + alx + "," + aly + " world=" + ClusterUtil.GetMyWorldId(dupe) + " chore=" + (dupeChore != null && dupeChore.choreType != null ? dupeChore.choreType.Id : "-") + " errands ok/failed=" + okD + "/" + failD + " failedBy=" + fd.ToString().Trim() + " dupes=" + Components.LiveMinionIdentities.Count);
 	                }
             } catch (Exception ex) { Debug.Log("[SuperRover][diag] failed: " + ex.Message); }
         }

@@ -426,14 +426,13 @@ namespace SuperRover
         {
             List<CodeInstruction> code = new List<CodeInstruction>(instructions);
             // Hook before the first read of ClusterManager.Instance.
-            FieldInfo liveMinions = typeof(ClusterManager)
+            FieldInfo clusterManagerInstance = typeof(ClusterManager)
                 .GetField("Instance", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-            MethodInfo inject = injectRoverRows;
             int anchor = -1;
             for (int i = 0; i < code.Count; i++)
-                if (code[i].opcode == OpCodes.Ldsfld && liveMinions != null
-                    && Equals(code[i].operand, liveMinions)) { anchor = i; break; }
-            if (anchor < 0 || inject == null)
+                if (code[i].opcode == OpCodes.Ldsfld && clusterManagerInstance != null
+                    && Equals(code[i].operand, clusterManagerInstance)) { anchor = i; break; }
+            if (anchor < 0 || injectRoverRows == null)
             {
                 Debug.LogWarning("[SuperRover] Priorities: rover rows not hooked (RefreshRows changed)");
                 return code;
@@ -443,7 +442,7 @@ namespace SuperRover
             loadScreen.labels.AddRange(code[anchor].labels);
             code[anchor].labels.Clear();
             code.Insert(anchor, loadScreen);
-            code.Insert(anchor + 1, new CodeInstruction(OpCodes.Call, inject));
+            code.Insert(anchor + 1, new CodeInstruction(OpCodes.Call, injectRoverRows));
             return code;
         }
     }
@@ -490,7 +489,6 @@ namespace SuperRover
                 Debug.LogWarning("[SuperRover] Priorities: world sorting not hooked (SortRows changed)");
                 return code;
             }
-            MethodInfo rowReader = rowObject;
             Label isProxy = il.DefineLabel(), joined = il.DefineLabel();
             code[worldPos + 1].labels.Add(joined);
             CodeInstruction frameLabel = new CodeInstruction(OpCodes.Nop);
@@ -499,7 +497,7 @@ namespace SuperRover
                 new CodeInstruction(OpCodes.Dup),
                 new CodeInstruction(OpCodes.Isinst, typeof(RoverAssignablesProxy)),
                 new CodeInstruction(OpCodes.Brfalse, isProxy),
-                new CodeInstruction(OpCodes.Call, rowReader),
+                new CodeInstruction(OpCodes.Call, rowObject),
                 new CodeInstruction(OpCodes.Br, joined),
                 frameLabel,   // not a rover proxy: continue with the original code
             });

@@ -18,7 +18,7 @@ namespace SuperRover
         public int lastDestY = -1;
     }
 
-    // 1. Initializing NavGrid & AI states
+    // Initializing NavGrid & AI states
     [HarmonyPatch(typeof(Navigator), "OnSpawn")]
     public class Navigator_OnSpawn_NavGridSwap_Patch
     {
@@ -108,7 +108,7 @@ namespace SuperRover
         }
     }
 
-    // 2. Simulation Frame Deadlock Auto-Recovery Watchdog (Batched every 10 ticks)
+    // Simulation Frame Deadlock Auto-Recovery Watchdog (Batched every 10 ticks)
     [HarmonyPatch(typeof(Navigator), "SimEveryTick")]
     public class Navigator_Recovery_Patch
     {
@@ -127,8 +127,8 @@ namespace SuperRover
                 KPrefabID kPrefabID = __instance.GetComponent<KPrefabID>();
                 if (kPrefabID == null || (!kPrefabID.HasTag("ScoutRover") && !kPrefabID.HasTag("ScoutBot"))) return;
 
-                // A. Delayed animation completion callback
-                bool skipPhaseB = false;
+                // Delayed animation completion callback
+                bool skipTeleportStall = false;
                 if (recovery.pendingAnim != HashedString.Invalid && recovery.pendingController != null)
                 {
                     recovery.pendingTimer -= 0.166f; // simulation deltaTime (10 ticks * 1/60s)
@@ -170,8 +170,8 @@ namespace SuperRover
                     recovery.lastDestY = targetY;
                 }
 
-                // B. NavType Teleport Stalled
-                if (!skipPhaseB)
+                // NavType Teleport Stalled
+                if (!skipTeleportStall)
                 {
                     if (endType == NavType.Teleport || startType == NavType.Teleport)
                     {
@@ -192,7 +192,7 @@ namespace SuperRover
                     }
                 }
 
-                // C. Transition Layer Blockage (NavType.Tube)
+                // Transition Layer Blockage (NavType.Tube)
                 if (startType == NavType.Tube || endType == NavType.Tube)
                 {
                     if (ReflectCache.fOverrideLayers != null)
@@ -228,7 +228,7 @@ namespace SuperRover
         }
     }
 
-    // 3. Proactive NavGridTransition Layer Injection (Teleport initialization)
+    // Proactive NavGridTransition Layer Injection (Teleport initialization)
     [HarmonyPatch(typeof(Navigator), "OnSpawn")]
     public class Navigator_OnSpawn_TeleportPatch
     {
@@ -243,7 +243,7 @@ namespace SuperRover
                     {
                         if (__instance.transitionDriver != null)
                         {
-                            // 1. Inject NavTeleportTransitionLayer
+                            // Inject NavTeleportTransitionLayer
                             FieldInfo fiOverrideLayers = typeof(TransitionDriver).GetField("overrideLayers", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                             if (fiOverrideLayers != null)
                             {
@@ -312,7 +312,7 @@ namespace SuperRover
         }
     }
 
-    // 5. Global TransitionLayer Crash Shield
+    // Global TransitionLayer Crash Shield
     public static class TransitionLayer_CrashShield
     {
         public static Exception NavigatorFinalizer(Exception __exception, Navigator navigator)

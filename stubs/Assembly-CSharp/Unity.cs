@@ -231,8 +231,3 @@ namespace UnityEngine
         public static void LogWarning(object message) { global::Debug.LogWarning(message); }
     }
 }
-
-namespace UnityEngine.Assertions.Comparers
-{
-    public class FloatComparer { }
-}
