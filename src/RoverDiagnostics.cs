@@ -129,8 +129,8 @@ namespace SuperRover
                     if (dupeConsumer != null) { var s2 = dupeConsumer.GetLastPreconditionSnapshot(); if (s2 != null) { okD = s2.succeededContexts.Count; failD = s2.failedContexts.Count;
                         foreach (var c in s2.failedContexts) { string id = "?"; try { var pl = c.chore != null ? c.chore.GetPreconditions() : null; if (pl != null && c.failedPreconditionId >= 0 && c.failedPreconditionId < pl.Count) id = pl[c.failedPreconditionId].condition.id; } catch (Exception) { } int v; dupeFailedBy.TryGetValue(id, out v); dupeFailedBy[id] = v + 1; } } }
 	                    StringBuilder fd = new StringBuilder(); foreach (var kv in dupeFailedBy) fd.Append(kv.Key).Append('=').Append(kv.Value).Append(' ');
-	                    int dcell = Grid.PosToCell(dupe.gameObject); int alx, aly; Grid.CellToXY(dcell, out alx, out aly);
-	                    Debug.Log("[SuperRover][diag] DUPE " + dupe.GetProperName() + " at " + alx + "," + aly + " world=" + ClusterUtil.GetMyWorldId(dupe) + " chore=" + (dupeChore != null && dupeChore.choreType != null ? dupeChore.choreType.Id : "-") + " errands ok/failed=" + okD + "/" + failD + " failedBy=" + fd.ToString().Trim() + " dupes=" + Components.LiveMinionIdentities.Count);
+	                    int dcell = Grid.PosToCell(dupe.gameObject); int dupeX, dupeY; Grid.CellToXY(dcell, out dupeX, out dupeY);
+	                    Debug.Log("[SuperRover][diag] DUPE " + dupe.GetProperName() + " at " + dupeX + "," + dupeY + " world=" + ClusterUtil.GetMyWorldId(dupe) + " chore=" + (dupeChore != null && dupeChore.choreType != null ? dupeChore.choreType.Id : "-") + " errands ok/failed=" + okD + "/" + failD + " failedBy=" + fd.ToString().Trim() + " dupes=" + Components.LiveMinionIdentities.Count);
 	                }
             } catch (Exception ex) { Debug.Log("[SuperRover][diag] failed: " + ex.Message); }
         }
